@@ -17,7 +17,7 @@ namespace Common.ServiceBus
         {
             _bus = MassTransit.Bus.Factory.CreateUsingRabbitMq(sb =>
             {
-                var host = sb.Host(rabbitUri, h =>
+                sb.Host(rabbitUri, h =>
                 {
                     h.Username(userName);
                     h.Password(passWord);
@@ -25,7 +25,7 @@ namespace Common.ServiceBus
 
                 sb.UseJsonSerializer();
 
-                sb.ReceiveEndpoint(host, queueName, e =>
+                sb.ReceiveEndpoint(queueName, e =>
                 {
                     e.Handler<TCommandOrEvent>(async context => { await callbackFunc.Invoke(context.Message); });
                 });

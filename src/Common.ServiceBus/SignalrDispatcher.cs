@@ -54,7 +54,7 @@ namespace Common.ServiceBus
 
         private async Task StartHub()
         {
-            if (_hubConnection.State == ConnectionState.Disconnected)
+            if (_hubConnection.State != ConnectionState.Connected)
                     await _hubConnection.Start();
         }
 

@@ -13,7 +13,7 @@ namespace Common.ServiceBus
         {
             _bus = MassTransit.Bus.Factory.CreateUsingRabbitMq(sb =>
             {
-                var host = sb.Host(rabbitUri, h =>
+                sb.Host(rabbitUri, h =>
                 {
                     h.Username(userName);
                     h.Password(passWord);

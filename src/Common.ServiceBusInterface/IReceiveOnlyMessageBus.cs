@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Common.ServiceBusInterface
+{
+    public interface IReceiveOnlyMessageBus
+    {
+        Task StartBus();
+
+        Task StopBus();
+    }
+}

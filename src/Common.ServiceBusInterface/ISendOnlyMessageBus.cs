@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace Common.ServiceBusInterface
+{
+    public interface ISendOnlyMessageBus
+    {
+        Task PublishEvent<T>(object dtoEvent)
+            where T : class;
+    }
+}
