@@ -47,7 +47,7 @@ namespace Common.ServiceBus
             }
             catch
             {
-                StartHub().Wait();
+                await StartHub();
                 await _hubProxy.Invoke("Create", id.ToString());
             }
         }
@@ -67,7 +67,7 @@ namespace Common.ServiceBus
             }
             catch
             {
-                StartHub().Wait();
+                await StartHub();
                 await _hubProxy.Invoke("Update", id.ToString());
             }
         }
@@ -81,7 +81,7 @@ namespace Common.ServiceBus
             }
             catch
             {
-                StartHub().Wait();
+                await StartHub();
                 await _hubProxy.Invoke("Delete", id.ToString());
             }
         }

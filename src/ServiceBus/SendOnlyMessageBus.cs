@@ -21,6 +21,7 @@ namespace Common.ServiceBus
 
                 sb.UseJsonSerializer();
             });
+            _bus.Start();
         }
 
         public async Task PublishEvent<T>(object dtoEvent)
