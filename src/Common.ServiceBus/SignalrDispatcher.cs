@@ -55,7 +55,7 @@ namespace Common.ServiceBus
         private async Task StartHub()
         {
             if (_hubConnection.State != ConnectionState.Connected)
-                    await _hubConnection.Start();
+                await _hubConnection.Start();
         }
 
         public async Task SendUpdateMessage(Guid id)
